@@ -227,9 +227,9 @@ namespace AssessEye
                 int circle_col_1;
                 int circle_row_2;
                 int circle_col_2;
-                // Along the line through both centres, the far edge points of the two circles are
-                // found. The special cases handle horizontal and vertical lines with integer
-                // maths.
+                // Along the line through both centres, the point midway between the two circles'
+                // edges is found on each side. The special cases handle horizontal and vertical
+                // lines with integer maths.
                 if (eyeParams.Hm_row == eyeParams.Tk_row)
                 {
                     circle_row_1 = eyeParams.Tk_row;
@@ -248,8 +248,8 @@ namespace AssessEye
                 {
                     circle_row_1 = (int)(eyeParams.Hm_row + (eyeParams.Hm_radius + eyeParams.Tk_radius + dis) * (eyeParams.Tk_row - eyeParams.Hm_row) / (2.0 * dis));
                     circle_col_1 = (int)(eyeParams.Hm_col + (eyeParams.Hm_radius + eyeParams.Tk_radius + dis) * (eyeParams.Tk_col - eyeParams.Hm_col) / (2.0 * dis));
-                    circle_row_2 = (int)(eyeParams.Hm_row - (eyeParams.Hm_radius - eyeParams.Tk_radius + dis) * (eyeParams.Tk_row - eyeParams.Hm_row) / (2.0 * dis));
-                    circle_col_2 = (int)(eyeParams.Hm_col - (eyeParams.Hm_radius - eyeParams.Tk_radius + dis) * (eyeParams.Tk_col - eyeParams.Hm_col) / (2.0 * dis));
+                    circle_row_2 = (int)(eyeParams.Hm_row - (eyeParams.Hm_radius + eyeParams.Tk_radius - dis) * (eyeParams.Tk_row - eyeParams.Hm_row) / (2.0 * dis));
+                    circle_col_2 = (int)(eyeParams.Hm_col - (eyeParams.Hm_radius + eyeParams.Tk_radius - dis) * (eyeParams.Tk_col - eyeParams.Hm_col) / (2.0 * dis));
                 }
               
                 // The fit circle's centre is the midpoint of the two edge points, and its radius

@@ -72,6 +72,9 @@ namespace AssessEye.Tests
 
             assessEye.iris_pupil_circle(Eye(100, 100, 120, 100, 110, 40), out row, out col, out raduis);
             Assert.Equal(new[] { 100, 105, 80 }, new[] { row, col, raduis });
+
+            assessEye.iris_pupil_circle(Eye(100, 100, 120, 103, 104, 40), out row, out col, out raduis);
+            Assert.Equal(new[] { 101, 102, 80 }, new[] { row, col, raduis });
         }
 
         [Fact]
