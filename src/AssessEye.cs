@@ -21,6 +21,7 @@ namespace AssessEye
             double sharpness = eyeParams.Sharpness;//清晰度
             double iris_sclera_constrast = Iris_Sclera_Constrast(image, eyeParams);//虹膜巩膜的对比度
             double iris_pupil_constrast = Iris_Pupil_Constrast(image, eyeParams);//虹膜瞳孔的对比度
+            image.Dispose();
             int Hm_raduis = eyeParams.Hm_radius;//虹膜半径
 
 
@@ -109,6 +110,9 @@ namespace AssessEye
                 }
 
             }
+            iris_sclera.Dispose();
+            iris_pupil.Dispose();
+            pupil_sclera.Dispose();
 
 
             pupil_list.Sort();
@@ -121,8 +125,9 @@ namespace AssessEye
             byte iris_value = (byte)iris_list[iris_list.Count / 2];//虹膜灰度中值
             byte sclera_value = (byte)sclera_list[sclera_list.Count / 2];
             double iris_sclera_constrast = 0;
-            // The contrast stays 0 unless the iris median is at least the sclera median.
-            if (iris_value >=sclera_value)
+            // The contrast stays 0 unless the iris median is at least the sclera median and the
+            // divisor is not 0, as it is when all three medians are equal.
+            if (iris_value >=sclera_value && pupil_value + iris_value - 2 * sclera_value != 0)
             {
                 // The operands are bytes promoted to int, so the division is integer and truncates
                 // before the result becomes a double. For example, pupil 200, iris 120 and sclera
@@ -187,6 +192,8 @@ namespace AssessEye
                 }
 
             }
+            iris_pupil.Dispose();
+            pupil_sclera.Dispose();
 
             iris_list.Sort();
             pupil_list.Sort();

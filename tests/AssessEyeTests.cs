@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 
 using OpenCvSharp;
@@ -41,6 +42,11 @@ namespace AssessEye.Tests
                 Assert.Equal(85.1, assessEye.M_AssessEye(bitmap, eyeParams), 6);
                 eyeParams.Hm_Effect_Area = 0.5;
                 Assert.Equal(59.6, assessEye.M_AssessEye(bitmap, eyeParams), 6);
+            }
+            // A flat image has all three medians equal: its contrasts are 0, with no division by zero.
+            using (Bitmap flat = new Bitmap(400, 300, PixelFormat.Format8bppIndexed))
+            {
+                Assert.Equal(49.6, assessEye.M_AssessEye(flat, eyeParams), 6);
             }
             File.Delete(path);
         }
