@@ -38,8 +38,8 @@ namespace AssessEye
 
 
             ArrayList iris_list = new ArrayList();
-            ArrayList pupil_list = new ArrayList();
             ArrayList sclera_list = new ArrayList();
+            ArrayList pupil_list = new ArrayList();
 
 
             int width = FaceImage.Cols;
@@ -94,7 +94,7 @@ namespace AssessEye
                     if (255 == irisScleraPtr[j])
                     {
                         irisScleraPtr[j] = 150;
-                        pupil_list.Add(eyeImagePtr[j]);
+                        sclera_list.Add(eyeImagePtr[j]);
                     }
                     if (255 == irisPupilPtr[j])
                     {
@@ -104,7 +104,7 @@ namespace AssessEye
                     if (255 == pupilScleraPtr[j])
                     {
                         pupilScleraPtr[j] = 150;
-                        sclera_list .Add(eyeImagePtr[j]);
+                        pupil_list .Add(eyeImagePtr[j]);
                     }
 
                 }
@@ -115,24 +115,24 @@ namespace AssessEye
             pupil_sclera.Dispose();
 
 
-            pupil_list.Sort();
-            iris_list.Sort();
             sclera_list.Sort();
+            iris_list.Sort();
+            pupil_list.Sort();
             // Index Count / 2 is the middle element, or the upper middle one when the count is
             // even. An empty list throws, so each mask must hit at least one pixel in the scanned
             // rows.
-            byte pupil_value = (byte)pupil_list[pupil_list.Count / 2];
-            byte iris_value = (byte)iris_list[iris_list.Count / 2];//虹膜灰度中值
             byte sclera_value = (byte)sclera_list[sclera_list.Count / 2];
+            byte iris_value = (byte)iris_list[iris_list.Count / 2];//虹膜灰度中值
+            byte pupil_value = (byte)pupil_list[pupil_list.Count / 2];
             double iris_sclera_constrast = 0;
-            // The contrast stays 0 unless the iris median is at least the sclera median and the
+            // The contrast stays 0 unless the iris median is at least the pupil median and the
             // divisor is not 0, as it is when all three medians are equal.
-            if (iris_value >=sclera_value && pupil_value + iris_value - 2 * sclera_value != 0)
+            if (iris_value >=pupil_value && sclera_value + iris_value - 2 * pupil_value != 0)
             {
                 // The operands are bytes promoted to int, so the division is integer and truncates
-                // before the result becomes a double. For example, pupil 200, iris 120 and sclera
+                // before the result becomes a double. For example, sclera 200, iris 120 and pupil
                 // 60 give 8000 / 200 = 40.
-                iris_sclera_constrast = Math.Abs(pupil_value-iris_value) * 100 / (pupil_value + iris_value - 2 * sclera_value);
+                iris_sclera_constrast = Math.Abs(sclera_value-iris_value) * 100 / (sclera_value + iris_value - 2 * pupil_value);
                 
             }  
 
