@@ -169,7 +169,7 @@ namespace AssessEye
 
             for (int i = min_row; i <= max_row; ++i)
             {
-                byte* map_mat_erode0Ptr = (byte*)FaceImage.Ptr(i).ToPointer();
+                byte* eyeImagePtr = (byte*)FaceImage.Ptr(i).ToPointer();
                 byte* irisPupilPtr = (byte*)iris_pupil.Ptr(i).ToPointer();
                 byte* pupilScleraPtr = (byte*)pupil_sclera.Ptr(i).ToPointer();
 
@@ -179,13 +179,13 @@ namespace AssessEye
                     {
 
                         irisPupilPtr[z] = 150;
-                        iris_list.Add(map_mat_erode0Ptr[z]);
+                        iris_list.Add(eyeImagePtr[z]);
 
                     }
                     if (255 == pupilScleraPtr[z])
                     {
                         pupilScleraPtr[z] = 150;
-                        pupil_list.Add(map_mat_erode0Ptr[z]);
+                        pupil_list.Add(eyeImagePtr[z]);
 
                     }
 
