@@ -25,10 +25,7 @@ namespace AssessEye
             int Hm_raduis = eyeParams.Hm_radius;//虹膜半径
 
 
-            double assecc_score = Assess_Score(sharpness,  Hm_raduis,  usable_iris_area,  iris_sclera_constrast, iris_pupil_constrast);
-
-
-            return assecc_score;
+            return Assess_Score(sharpness,  Hm_raduis,  usable_iris_area,  iris_sclera_constrast, iris_pupil_constrast);
            
         }
 
@@ -199,16 +196,12 @@ namespace AssessEye
             pupil_list.Sort();
             byte m_iris_value = (byte)iris_list[iris_list.Count / 2];//虹膜灰度中值
             byte m_pupil_value = (byte)pupil_list[pupil_list.Count / 2];//瞳孔灰度中值
-            double iris_pupil_constrast;
             // The relative contrast is |iris - pupil| / (20 + pupil). The +20 keeps a very dark
             // pupil from blowing it up.
-            double iris_pupil_Relative_contrast = (double)Math.Abs(m_iris_value - m_pupil_value) / (double)(20 + m_pupil_value);
+            double iris_pupil_Relative_contrast = (double)Math.Abs(m_iris_value - m_pupil_value) / (20 + m_pupil_value);
             // The contrast is squashed into 0..100. For example, iris 120 and pupil 30 give r =
             // 1.8, and 180 / 2.55 ≈ 70.6.
-            iris_pupil_constrast = (iris_pupil_Relative_contrast * 100) / (0.75 + iris_pupil_Relative_contrast);
-           
-            
-            return iris_pupil_constrast;
+            return (iris_pupil_Relative_contrast * 100) / (0.75 + iris_pupil_Relative_contrast);
 
         }
 
@@ -298,10 +291,7 @@ namespace AssessEye
             // With an 8-bit destination, negative Laplacian values saturate to 0, so only positive
             // responses count.
             Cv2.Laplacian(img, img_laplacian , MatType.CV_8UC1);
-            Scalar sc = Cv2.Mean(img_laplacian );
-            double sharpness = sc.Val0;
-
-            return sharpness;
+            return Cv2.Mean(img_laplacian ).Val0;
         }
 
         /// <summary>
@@ -348,7 +338,7 @@ namespace AssessEye
             {
                 // Radii from 100 to 140 map linearly to 60..100. For example, 120 scores 80. Radii
                 // under 100 score 0 and radii over 140 score 100.
-                iris_raduis_score = Hm_raduis - 100 + 60;
+                iris_raduis_score = Hm_raduis - iris_raduis_min + 60;
             }
 
 
@@ -407,7 +397,7 @@ namespace AssessEye
 
             // The weights total 1.0, so the score tops out at 100. For example, 84, 80, 85 and 50
             // give 33.6 + 16 + 25.5 + 5 = 80.1.
-            double assessScore = (double)sharpness_score * sharpnessWeight + iris_raduis_score * radiusWeight + area_score * areaWeight +
+            double assessScore = sharpness_score * sharpnessWeight + iris_raduis_score * radiusWeight + area_score * areaWeight +
                (pupil_contrast_score + sclera_contrast_score) * constrastWeight;
 
            Console.WriteLine("sharpness: " + sharpness + ", score: " + sharpness_score);
